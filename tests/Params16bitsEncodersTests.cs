@@ -15,11 +15,11 @@ public class Params16bitsEncodersTests
     }
 
     [Fact]
-    public void EncodeWritesAddressAndValuePaddedThenDriveAbsentInEightBytesAnElement()
+    public void EncodeWritesAddressAndValuePaddedThenDriveAbsentInFourBytesAnElement()
     {
         byte[] fileData = encoder.EncodeContent(Program.CreateFile("F001:101:32", "-", "F829:0829:1"));
 
-        Assert.Equal(new byte[] { 1, 1, 0, 0x32, 0, 1, 0, 0, 8, 0x29, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, fileData);
+        Assert.Equal(new byte[] { 1, 1, 0, 0x32, 0, 1, 0, 0, 8, 0x29, 0, 1 }, fileData);
     }
 
     [Fact]
@@ -30,7 +30,7 @@ public class Params16bitsEncodersTests
 
         byte[] fileData = encoder.EncodeContent(file);
 
-        Assert.Equal(new byte[] { 1, 1, 0, 0x32, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, fileData);
+        Assert.Equal(new byte[] { 1, 1, 0, 0x32, 0, 0, 0, 0 }, fileData);
     }
 
     [Theory]

@@ -56,7 +56,7 @@ namespace Params16bitsEncoders
 
             IList<FileContentElement> parameters = fileToEncode.GetContent();
 
-            byte[] fileData = new byte[parameters.Count * 8];
+            byte[] fileData = new byte[parameters.Count * 4];
             int fileDataIdx = 0;
             foreach (FileContentElement fce in parameters)
             {
