@@ -61,7 +61,7 @@ namespace Params16bitsEncoders
             foreach (FileContentElement fce in parameters)
             {
                 IAttribute attr = fce.GetAttribute();
-                byte[] temp = new byte[4];
+                byte[] temp;
                 if (attr != null)
                 {
                     IParameter param = (IParameter)((IElement)attr).Parent;
@@ -162,8 +162,7 @@ namespace Params16bitsEncoders
                 if (fbSaved != null)
                 {
                     
-                    ushort value = 0;
-                    value = fileDataParsed[cpt];
+                    ushort value = fileDataParsed[cpt];
                     if (fbSaved.AsObject() != (object)value)
                     {
                         fbSaved.ChangeFrom(this, value);
